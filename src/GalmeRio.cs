@@ -476,7 +476,7 @@ namespace EmbeddedUI
             }
 
             // Set the min log level to Debug.
-            builder.SetMinimumLevel(LogLevel.Debug);
+            builder.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Debug);
 
             // Add the bootstrapper application logger to the service collection.
             builder.Services.TryAddEnumerable(ServiceDescriptor.Singleton<ILoggerProvider, BootstrapperLoggerProvider>(_ => new BootstrapperLoggerProvider(this.Engine)));

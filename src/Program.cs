@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using WixToolset.BootstrapperApplicationApi;
 
@@ -6,6 +7,7 @@ namespace EmbeddedUI;
 internal static class Program
 {
     [ExcludeFromCodeCoverage]
+    [STAThread]
     private static int Main()
     {
         // The console wrapper stays alive for the whole engine run and is disposed only after Run

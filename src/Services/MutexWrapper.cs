@@ -16,7 +16,7 @@ namespace EmbeddedUI.Services
         public Mutex OpenExisting(string name, MutexRights rights)
         {
             // Throws if no mutex with this name exists or access to it is denied.
-            return Mutex.OpenExisting(name, rights);
+            return MutexAcl.OpenExisting(name, rights);
         }
     }
 }

@@ -1,0 +1,12 @@
+namespace EmbeddedUI.Models
+{
+    public enum RestartOptions
+    {
+        NoRestart,
+        UnknownRestartType,
+        PromptAtEnd = UnknownRestartType,
+        RestartRequired,
+        AutomaticAtEnd = RestartRequired,
+        Suppress,
+    }
+}

@@ -1,0 +1,9 @@
+using EmbeddedUI.Models;
+
+namespace EmbeddedUI.Services
+{
+    public interface IDriveInfoProvider
+    {
+        DriveInfo[] GetDrives();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace EmbeddedUI.Services
+{
+    public interface ILocalizationService
+    {
+        CultureInfo CurrentCulture { get; }
+    }
+}

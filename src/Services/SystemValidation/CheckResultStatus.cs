@@ -1,0 +1,11 @@
+namespace EmbeddedUI.Services.SystemValidation;
+
+public enum CheckResultStatus
+{
+    Checking,
+    Ok,
+    Success = Ok,
+    Warning,
+    Failed,
+    Error = Failed,
+}

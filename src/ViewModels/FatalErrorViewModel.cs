@@ -1,0 +1,6 @@
+namespace EmbeddedUI.ViewModels
+{
+    public class FatalErrorViewModel
+    {
+    }
+}

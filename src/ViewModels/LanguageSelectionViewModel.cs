@@ -1,0 +1,7 @@
+namespace EmbeddedUI.ViewModels
+{
+    public class LanguageSelectionViewModel
+    {
+        public const string Route = "page:language";
+    }
+}

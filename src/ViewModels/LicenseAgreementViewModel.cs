@@ -1,0 +1,7 @@
+namespace EmbeddedUI.ViewModels
+{
+    public class LicenseAgreementViewModel
+    {
+        public const string Route = "page:license";
+    }
+}

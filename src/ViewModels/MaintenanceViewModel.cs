@@ -1,0 +1,7 @@
+namespace EmbeddedUI.ViewModels
+{
+    public class MaintenanceViewModel
+    {
+        public const string Route = "page:maintenance";
+    }
+}

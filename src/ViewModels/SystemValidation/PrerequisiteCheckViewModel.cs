@@ -1,0 +1,6 @@
+namespace EmbeddedUI.ViewModels.SystemValidation
+{
+    public class PrerequisiteCheckViewModel
+    {
+    }
+}

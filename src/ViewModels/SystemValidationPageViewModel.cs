@@ -1,0 +1,7 @@
+namespace EmbeddedUI.ViewModels
+{
+    public class SystemValidationPageViewModel
+    {
+        public const string Route = "page:validation";
+    }
+}
