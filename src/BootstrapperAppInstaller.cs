@@ -70,6 +70,9 @@ namespace EmbeddedUI
             // message callback, not at the moment of the request.
             cancellationToken.Register(OnCancel);
 
+            // Execute-phase handlers call progress.Report, so it has to be set before they run.
+            this.progress = progress;
+
             // Handlers are subscribed before Plan so that plan callbacks for this run reach them.
             bootstrapperApplication.RollbackMsiTransactionBegin += OnRollbackMsiTransactionBegin;
             bootstrapperApplication.ExecutePackageBegin += OnExecutePackageBegin;
@@ -152,8 +155,6 @@ namespace EmbeddedUI
                     break;
             }
 
-            // Execute-phase handlers call progress.Report, so it has to be set before they run.
-            this.progress = progress;
             return await tcs.Task;
         }
 
