@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
+using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
 using DotNetWindowsRegistry;
@@ -187,20 +187,14 @@ public class PrerequisiteCheckTests
             processName == _running ? new[] { Process.GetCurrentProcess() } : Array.Empty<Process>();
     }
 
-    private static IMutexWrapper FakeMutex(Func<Mutex> open)
-    {
-        var wrapper = DispatchProxy.Create<IMutexWrapper, MutexProxy>();
-        ((MutexProxy)(object)wrapper).Open = open;
-        return wrapper;
-    }
+    private static IMutexWrapper FakeMutex(Func<Mutex> open) => new FakeMutexWrapper(open);
 
-    /// <summary>
-    /// Answers OpenExisting; a proxy, since the tests compile without the assembly of MutexRights.
-    /// </summary>
-    public class MutexProxy : DispatchProxy
+    private sealed class FakeMutexWrapper : IMutexWrapper
     {
-        public Func<Mutex> Open { get; set; }
+        private readonly Func<Mutex> _open;
 
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => Open();
+        public FakeMutexWrapper(Func<Mutex> open) => _open = open;
+
+        public Mutex OpenExisting(string name, MutexRights rights) => _open();
     }
 }
