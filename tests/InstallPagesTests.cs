@@ -80,20 +80,6 @@ public class InstallPagesTests
     }
 
     [Fact]
-    public void SelectPage_CancelClosesTheWizardOnlyWhenTheUserSaysYes()
-    {
-        var page = SelectPage();
-
-        _cancelDialog.AnswerCancel = false;
-        page.CancelCommand.Execute(null);
-        Assert.False(_navigation.Closed);
-
-        _cancelDialog.AnswerCancel = true;
-        page.CancelCommand.Execute(null);
-        Assert.True(_navigation.Closed);
-    }
-
-    [Fact]
     public async Task Summary_ShowsTheSelectionAndTheSpaceOnTheInstallFoldersDriveThenInstallsItAsAddLocal()
     {
         var root = Path.GetPathRoot(_folder.Path);

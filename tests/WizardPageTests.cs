@@ -138,11 +138,28 @@ public class WizardPageTests
     [InlineData(false)]
     public void CancelClosesOnlyWhenTheUserAgrees(bool answer)
     {
-        var page = new LicenseAgreementViewModel(new FakeResourceReader(), _navigation, new FakeCancelDialog { AnswerCancel = answer }, _localizer);
+        var dialog = new FakeDialogService { Answer = answer };
+        var page = new LicenseAgreementViewModel(new FakeResourceReader(), _navigation, new CancelDialogBox(dialog, _localizer), _localizer);
 
         page.CancelCommand.Execute(null);
 
         Assert.Equal(answer, _navigation.Closed);
+        Assert.Equal(("CancelDialog_Title", "CancelDialog_Message"), dialog.Asked);
+    }
+
+    private sealed class FakeDialogService : IDialogService
+    {
+        public bool Answer { get; set; }
+
+        public (string Title, string Message) Asked { get; private set; }
+
+        public bool YesNoMessageBox(LocalizedString title, LocalizedString message)
+        {
+            Asked = (title, message);
+            return Answer;
+        }
+
+        public bool OkMessageBox(LocalizedString title, LocalizedString message) => throw new NotSupportedException();
     }
 
     private SystemValidationPageViewModel NewValidationPage(params Task<PrerequisiteCheckResult>[] results)
