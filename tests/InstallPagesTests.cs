@@ -32,7 +32,7 @@ public class InstallPagesTests
     }
 
     private SelectProductPageViewModel SelectPage(FolderDialog dialog = null) =>
-        new SelectProductPageViewModel(_features, _folder, new Validator(), dialog ?? new FolderDialog(), _navigation, _cancelDialog, new FakeLocalizer());
+        new SelectProductPageViewModel(_features, _folder, new Validator(), dialog ?? new FolderDialog(), _navigation, new FakeLocalizer());
 
     [Theory]
     [InlineData("", 0, "HART:Pressure transmitter,Flow meter;PROFIBUS:Level radar,Temperature transmitter")]
@@ -89,7 +89,7 @@ public class InstallPagesTests
         _features.Features[0].IsSelected = false;
         _features.Features[2].IsSelected = false;
 
-        var summary = new PreInstallationSummaryViewModel(_features, _folder, drives, _navigation, _cancelDialog, new FakeLocalizer());
+        var summary = new PreInstallationSummaryViewModel(_features, _folder, drives, _navigation, new FakeLocalizer());
 
         Assert.Equal(new InstallDrive(root, 104857600, 4000), Assert.Single(summary.InstallDriveList));
         Assert.Equal(new SummaryTotal("Summary_Total:2", 2, 104857600), summary.OverviewTotal);

@@ -1,11 +1,13 @@
 using System;
 using System.Linq;
+using CommunityToolkit.Mvvm.Input;
 using System.Threading;
 using System.Threading.Tasks;
 using EmbeddedUI.Models;
 using EmbeddedUI.Services;
 using EmbeddedUI.Services.SystemValidation;
 using EmbeddedUI.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Xunit;
 
@@ -22,7 +24,7 @@ public class WizardPageTests
     public async Task ChosenLanguageBecomesCurrentAndNextGoesOn(InstallationMode mode, string route)
     {
         var localization = new WixLocalizationService(AppContext.BaseDirectory, (name, value) => { });
-        var page = new LanguageSelectionViewModel(localization, _navigation, new FakeCancelDialog(), new SetupApplicationInfo { InstallationMode = mode }, _localizer);
+        var page = new LanguageSelectionViewModel(localization, _navigation, new SetupApplicationInfo { InstallationMode = mode }, _localizer);
         var german = page.Cultures.Single(culture => culture.Name == "de-DE");
 
         page.SelectedCulture = german;
@@ -35,7 +37,7 @@ public class WizardPageTests
     [Fact]
     public async Task LicenseNextIsRefusedUntilAccepted()
     {
-        var page = new LicenseAgreementViewModel(new FakeResourceReader(), _navigation, new FakeCancelDialog(), _localizer);
+        var page = new LicenseAgreementViewModel(new FakeResourceReader(), _navigation, _localizer);
 
         Assert.Equal("rtf:License.rtf", page.LicenseText);
         Assert.False(page.NextCommand.CanExecute(null));
@@ -82,7 +84,7 @@ public class WizardPageTests
     [InlineData("Modify", InstallationMode.Modify, true, SystemValidationPageViewModel.Route)]
     public async Task MaintenanceChoiceConfiguresItsModeAndGoesOn(string choice, InstallationMode mode, bool isModify, string route)
     {
-        var page = new MaintenanceViewModel(_navigation, new FakeCancelDialog(), _localizer);
+        var page = new MaintenanceViewModel(_navigation, _localizer);
         var command = choice switch
         {
             "Repair" => page.RepairCommand,
@@ -133,18 +135,47 @@ public class WizardPageTests
         Assert.True(_navigation.Closed);
     }
 
+    /// <summary>
+    /// Closing the window is where the setup asks whether to cancel (GalmeRio.OnMainWindowClosing),
+    /// so a page's Cancel closes it without a question of its own: with the real cancel dialog
+    /// answering No, a page that asked first would stay open.
+    /// </summary>
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void CancelClosesOnlyWhenTheUserAgrees(bool answer)
+    [InlineData(typeof(LanguageSelectionViewModel))]
+    [InlineData(typeof(LicenseAgreementViewModel))]
+    [InlineData(typeof(SystemValidationPageViewModel))]
+    [InlineData(typeof(SelectProductPageViewModel))]
+    [InlineData(typeof(PreInstallationSummaryViewModel))]
+    [InlineData(typeof(MaintenanceViewModel))]
+    public void CancelClosesTheWindowWhichAsksTheQuestion(Type pageType)
     {
-        var dialog = new FakeDialogService { Answer = answer };
-        var page = new LicenseAgreementViewModel(new FakeResourceReader(), _navigation, new CancelDialogBox(dialog, _localizer), _localizer);
+        var dialog = new FakeDialogService { Answer = false };
+        var ba = new TestBootstrapper();
+        SetInstallerProperty set = (name, value) => ba.BoundEngine.SetVariableString(name, value, false);
+        var services = new ServiceCollection()
+            .AddSingleton<INavigationService>(_navigation)
+            .AddSingleton<ICancelDialogBox>(new CancelDialogBox(dialog, _localizer))
+            .AddSingleton<IStringLocalizer>(_localizer)
+            .AddSingleton<IResourceReader>(new SetupResourceReader(AppContext.BaseDirectory))
+            .AddSingleton(new WixLocalizationService(AppContext.BaseDirectory, set))
+            .AddSingleton(new SetupApplicationInfo { InstallationMode = InstallationMode.Install })
+            .AddSingleton<GalmeRio>(ba)
+            .AddSingleton(set)
+            .AddSingleton<GetInstallerProperty>(name => ba.BoundEngine.GetVariableString(name))
+            .AddSingleton<IFeatureProvider, FeatureProvider>()
+            .AddSingleton<IInstallFolderHandler, InstallDirectory>()
+            .AddSingleton<IReadOnlyInstallFolder, InstallDirectory>()
+            .AddSingleton<IInstallFolderValidator, InstallFolderHandler>()
+            .AddSingleton<IDriveInfoProvider, DriveInfoProvider>()
+            .AddSingleton<IFolderBrowserDialogService, FolderBrowserDialogService>()
+            .AddLogging()
+            .BuildServiceProvider();
+        var page = ActivatorUtilities.CreateInstance(services, pageType);
 
-        page.CancelCommand.Execute(null);
+        ((IRelayCommand)pageType.GetProperty("CancelCommand").GetValue(page)).Execute(null);
 
-        Assert.Equal(answer, _navigation.Closed);
-        Assert.Equal(("CancelDialog_Title", "CancelDialog_Message"), dialog.Asked);
+        Assert.True(_navigation.Closed);
+        Assert.Equal(default, dialog.Asked);
     }
 
     private sealed class FakeDialogService : IDialogService
@@ -166,7 +197,7 @@ public class WizardPageTests
     {
         var checks = results.Select(result => (IPrerequisiteCheck)new FakeCheck(result));
 
-        return new SystemValidationPageViewModel(checks, _navigation, new FakeCancelDialog(), _localizer);
+        return new SystemValidationPageViewModel(checks, _navigation, _localizer);
     }
 
     private sealed class FakeResourceReader : IResourceReader

@@ -18,15 +18,13 @@ namespace EmbeddedUI.ViewModels
 
         private readonly WixLocalizationService _localizationService;
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly SetupApplicationInfo _setupApplicationInfo;
         private readonly IStringLocalizer _stringLocalizer;
 
-        public LanguageSelectionViewModel(WixLocalizationService localizationService, INavigationService navigationService, ICancelDialogBox cancelDialogBox, SetupApplicationInfo setupApplicationInfo, IStringLocalizer stringLocalizer)
+        public LanguageSelectionViewModel(WixLocalizationService localizationService, INavigationService navigationService, SetupApplicationInfo setupApplicationInfo, IStringLocalizer stringLocalizer)
         {
             _localizationService = localizationService;
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _setupApplicationInfo = setupApplicationInfo;
             _stringLocalizer = stringLocalizer;
         }
@@ -64,7 +62,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            _cancelDialogBox.Show(false, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 }

@@ -14,17 +14,15 @@ namespace EmbeddedUI.ViewModels
         public const string Route = "page:license";
 
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly IStringLocalizer _stringLocalizer;
 
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(NextCommand))]
         private bool _isAccepted;
 
-        public LicenseAgreementViewModel(IResourceReader resourceReader, INavigationService navigationService, ICancelDialogBox cancelDialogBox, IStringLocalizer stringLocalizer)
+        public LicenseAgreementViewModel(IResourceReader resourceReader, INavigationService navigationService, IStringLocalizer stringLocalizer)
         {
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _stringLocalizer = stringLocalizer;
             LicenseText = resourceReader.ReadAllText("License.rtf");
         }
@@ -59,7 +57,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            _cancelDialogBox.Show(false, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 }

@@ -15,13 +15,11 @@ namespace EmbeddedUI.ViewModels
         public const string Route = "page:maintenance";
 
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly IStringLocalizer _stringLocalizer;
 
-        public MaintenanceViewModel(INavigationService navigationService, ICancelDialogBox cancelDialogBox, IStringLocalizer stringLocalizer)
+        public MaintenanceViewModel(INavigationService navigationService, IStringLocalizer stringLocalizer)
         {
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _stringLocalizer = stringLocalizer;
         }
 
@@ -65,7 +63,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            _cancelDialogBox.Show(false, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 }

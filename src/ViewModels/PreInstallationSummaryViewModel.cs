@@ -17,14 +17,12 @@ namespace EmbeddedUI.ViewModels
     {
         private readonly IFeatureProvider _featureProvider;
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly IStringLocalizer _stringLocalizer;
 
-        public PreInstallationSummaryViewModel(IFeatureProvider featureProvider, IReadOnlyInstallFolder installFolder, IDriveInfoProvider driveInfoProvider, INavigationService navigationService, ICancelDialogBox cancelDialogBox, IStringLocalizer stringLocalizer)
+        public PreInstallationSummaryViewModel(IFeatureProvider featureProvider, IReadOnlyInstallFolder installFolder, IDriveInfoProvider driveInfoProvider, INavigationService navigationService, IStringLocalizer stringLocalizer)
         {
             _featureProvider = featureProvider;
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _stringLocalizer = stringLocalizer;
 
             OverviewList = featureProvider.Features.Where(x => x.IsSelected).ToList();
@@ -76,8 +74,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            // Nothing is installed yet, so the message says that the setup can be started again.
-            _cancelDialogBox.Show(true, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 

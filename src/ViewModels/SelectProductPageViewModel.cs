@@ -21,7 +21,6 @@ namespace EmbeddedUI.ViewModels
         private readonly IInstallFolderValidator _installFolderValidator;
         private readonly IFolderBrowserDialogService _folderBrowserDialogService;
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly IStringLocalizer _stringLocalizer;
         private bool _isInstallFolderValid;
 
@@ -40,14 +39,13 @@ namespace EmbeddedUI.ViewModels
         [ObservableProperty]
         private string _installFolderError;
 
-        public SelectProductPageViewModel(IFeatureProvider featureProvider, IInstallFolderHandler installFolderHandler, IInstallFolderValidator installFolderValidator, IFolderBrowserDialogService folderBrowserDialogService, INavigationService navigationService, ICancelDialogBox cancelDialogBox, IStringLocalizer stringLocalizer)
+        public SelectProductPageViewModel(IFeatureProvider featureProvider, IInstallFolderHandler installFolderHandler, IInstallFolderValidator installFolderValidator, IFolderBrowserDialogService folderBrowserDialogService, INavigationService navigationService, IStringLocalizer stringLocalizer)
         {
             _featureProvider = featureProvider;
             _installFolderHandler = installFolderHandler;
             _installFolderValidator = installFolderValidator;
             _folderBrowserDialogService = folderBrowserDialogService;
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _stringLocalizer = stringLocalizer;
 
             // The first entry stands for all groups.
@@ -141,8 +139,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            // Nothing is installed yet, so the message says that the setup can be started again.
-            _cancelDialogBox.Show(true, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 }

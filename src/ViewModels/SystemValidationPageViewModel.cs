@@ -19,17 +19,15 @@ namespace EmbeddedUI.ViewModels
         public const string Route = "page:validation";
 
         private readonly INavigationService _navigationService;
-        private readonly ICancelDialogBox _cancelDialogBox;
         private readonly IStringLocalizer _stringLocalizer;
 
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(NextCommand))]
         private bool _isCompleted;
 
-        public SystemValidationPageViewModel(IEnumerable<IPrerequisiteCheck> checks, INavigationService navigationService, ICancelDialogBox cancelDialogBox, IStringLocalizer stringLocalizer)
+        public SystemValidationPageViewModel(IEnumerable<IPrerequisiteCheck> checks, INavigationService navigationService, IStringLocalizer stringLocalizer)
         {
             _navigationService = navigationService;
-            _cancelDialogBox = cancelDialogBox;
             _stringLocalizer = stringLocalizer;
 
             CheckItems = checks.Select(check => new PrerequisiteCheckViewModel(check)).ToArray();
@@ -78,7 +76,8 @@ namespace EmbeddedUI.ViewModels
         [RelayCommand]
         private void Cancel()
         {
-            _cancelDialogBox.Show(false, _navigationService.Close, CancelDialogBox.DoNothing);
+            // The window's closing handler asks whether to cancel the setup.
+            _navigationService.Close();
         }
     }
 }
