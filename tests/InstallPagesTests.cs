@@ -103,9 +103,16 @@ public class InstallPagesTests
     [Fact]
     public async Task Progress_ReportsTheInstallOfTheEngineAndEndsOnTheExitPage()
     {
-        var (page, installer) = StartInstall();
+        // The page's reports run one at a time, as on the wizard's UI thread, so each change
+        // handler reads the value that its report set; the apply waits until the test listens.
+        using var listening = new ManualResetEventSlim();
+        var testContext = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new OneAtATimeContext());
+        var (page, installer) = StartInstall(ba => ba.ApplyBegin += (sender, e) => listening.Wait(5000));
+        SynchronizationContext.SetSynchronizationContext(testContext);
         var seen = new ConcurrentQueue<int>();
         page.PropertyChanged += (sender, e) => seen.Enqueue(page.TotalProgress);
+        listening.Set();
 
         await page.InstallTask;
 
@@ -195,5 +202,13 @@ public class InstallPagesTests
 
         public Task<int> InstallAsync(IProgress<ProgressUpdateMessage> progress, CancellationToken cancellationToken) =>
             throw new InvalidOperationException("engine failed");
+    }
+
+    private sealed class OneAtATimeContext : SynchronizationContext
+    {
+        private readonly object _gate = new object();
+
+        public override void Post(SendOrPostCallback callback, object state) =>
+            ThreadPool.QueueUserWorkItem(_ => { lock (_gate) { callback(state); } });
     }
 }
