@@ -123,6 +123,19 @@ public class InstallPagesTests
     }
 
     [Fact]
+    public async Task Progress_ClosesTheWindowAfterTheInstallInAPassiveRun()
+    {
+        _navigation.IsPassive = true;
+        var (page, installer) = StartInstall();
+
+        await page.InstallTask;
+
+        Assert.Equal(0, installer.ExitCode);
+        Assert.True(_navigation.Closed);
+        Assert.Empty(_navigation.Routes);
+    }
+
+    [Fact]
     public async Task Progress_CancelEndsTheInstallCancelled()
     {
         using var cancelled = new ManualResetEventSlim();

@@ -40,7 +40,8 @@ namespace EmbeddedUI.ViewModels
         }
 
         /// <summary>
-        /// The running install, which ends after the navigation to the next page.
+        /// The running install, which ends after the navigation to the next page (or the window's
+        /// close in a passive run).
         /// </summary>
         public Task InstallTask { get; }
 
@@ -60,7 +61,17 @@ namespace EmbeddedUI.ViewModels
             try
             {
                 await _installer.InstallAsync(progress, _cancellationTokenSource.Token);
-                await _navigationService.NavigateTo("page:exit");
+
+                // A passive run shows the progress only: the window closes by itself, and the
+                // engine quits with the installer's exit code.
+                if (_navigationService.IsPassive)
+                {
+                    _navigationService.Close();
+                }
+                else
+                {
+                    await _navigationService.NavigateTo("page:exit");
+                }
             }
             catch (Exception exception)
             {
