@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using CommunityToolkit.Mvvm.Input;
 using System.Threading;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Input;
 using EmbeddedUI.Models;
 using EmbeddedUI.Services;
 using EmbeddedUI.Services.SystemValidation;
@@ -26,11 +27,16 @@ public class WizardPageTests
         var localization = new WixLocalizationService(AppContext.BaseDirectory, (name, value) => { });
         var page = new LanguageSelectionViewModel(localization, _navigation, new SetupApplicationInfo { InstallationMode = mode }, _localizer);
         var german = page.Cultures.Single(culture => culture.Name == "de-DE");
+        var changed = new List<string>();
+        page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
         page.SelectedCulture = german;
         await page.NextCommand.ExecuteAsync(null);
 
         Assert.Equal(german, localization.CurrentCulture);
+        // An empty name tells that all the page's texts changed; the mode's steps are built again.
+        Assert.Equal(new[] { string.Empty }, changed);
+        Assert.Equal((mode, false, false), Assert.Single(_navigation.Configured));
         Assert.Equal(new[] { route }, _navigation.Routes);
     }
 

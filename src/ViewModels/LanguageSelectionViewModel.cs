@@ -32,7 +32,8 @@ namespace EmbeddedUI.ViewModels
         public IReadOnlyList<CultureInfo> Cultures => _localizationService.SupportedCultures;
 
         /// <summary>
-        /// The setup's current culture; choosing another one makes it the current culture.
+        /// The setup's current culture; choosing another one makes it the current culture, and the
+        /// page's texts and the step bar switch to it at once.
         /// </summary>
         public CultureInfo SelectedCulture
         {
@@ -40,7 +41,8 @@ namespace EmbeddedUI.ViewModels
             set
             {
                 _localizationService.SetCurrentCulture(value);
-                OnPropertyChanged();
+                OnPropertyChanged(string.Empty);
+                _navigationService.Configure(_setupApplicationInfo.InstallationMode);
             }
         }
 
