@@ -141,6 +141,22 @@ public class PrerequisiteCheckTests
     }
 
     [Fact]
+    public async Task InstallationRunning_FreeInstallerMutex_IsOkAndLeavesItFree()
+    {
+        var name = "EmbeddedUI.Tests." + Guid.NewGuid().ToString("N");
+        using var installer = new Mutex(false, name);
+
+        var result = await new InstallationRunningCheck(FakeMutex(() => Mutex.OpenExisting(name)), _localizer).ValidateAsync();
+        var free = false;
+        var other = new Thread(() => free = installer.WaitOne(0));
+        other.Start();
+        other.Join();
+
+        Assert.Equal(CheckResultStatus.Ok, result.Status);
+        Assert.True(free);
+    }
+
+    [Fact]
     public async Task InstallationRunning_MutexHeldByAnotherInstallation_FailsAfterWaiting()
     {
         var mutex = new Mutex();

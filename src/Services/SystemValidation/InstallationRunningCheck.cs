@@ -79,6 +79,10 @@ public class InstallationRunningCheck : IPrerequisiteCheck
                     // which defaults to false and so gives an error.
                     return IsWarning ? PrerequisiteCheckResult.Warning(WarningText) : PrerequisiteCheckResult.Error(ErrorText);
                 }
+
+                // The wait took the installer's mutex: it is given back at once, so that later
+                // installations are not blocked by this process.
+                otherInstallation.ReleaseMutex();
             }
         }
         catch (WaitHandleCannotBeOpenedException)
