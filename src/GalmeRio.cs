@@ -366,9 +366,9 @@ namespace EmbeddedUI
                 await this._navigationService.NavigateTo(route);
             }
 
-            // When /lang already chose a language on a fresh install, the language page is skipped
-            // by moving straight on to the license page.
-            if (Command.Action == LaunchAction.Install && !this.isMaintenance && this.IsRequestedLanguageSet)
+            // When /lang already chose a language on a fresh install, the wizard's language page is
+            // skipped by moving straight on to the license page; a passive run stays on progress.
+            if (Command.Action == LaunchAction.Install && !this.isMaintenance && this.IsRequestedLanguageSet && Command.Display != Display.Passive)
             {
                 await this._navigationService.NavigateTo(LicenseAgreementViewModel.Route);
             }
@@ -606,9 +606,19 @@ namespace EmbeddedUI
                 return false;
             }
 
-            // Group 4 is the captured word; a value that does not convert to T throws here, which
-            // CommandLineHandle catches and logs as a parse warning.
-            arg = (T)Convert.ChangeType(match.Groups[4].Value, typeof(T));
+            // Group 4 is the captured word; a value that does not convert to T is logged and counts
+            // as no option, so the rest of the command line still applies.
+            try
+            {
+                arg = (T)Convert.ChangeType(match.Groups[4].Value, typeof(T));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                this.logger.LogWarning("Option '{0}' has an invalid value '{1}'.", option, match.Groups[4].Value);
+                arg = default;
+
+                return false;
+            }
 
             return true;
         }
