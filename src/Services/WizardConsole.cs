@@ -68,11 +68,16 @@ namespace EmbeddedUI.Services
         {
             int parentPid = pid;
             string query = $"SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {parentPid}";
-            var searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
-            var results = searcher.Get().GetEnumerator();
-            // The result of MoveNext is not checked. A process that has already exited has no row,
-            // so reading Current then throws.
-            results.MoveNext();
+            using var searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
+            using var collection = searcher.Get();
+            using var results = collection.GetEnumerator();
+            // A process that has already exited has no row: its parent is taken as 0, the idle
+            // process, which has no console to attach to.
+            if (!results.MoveNext())
+            {
+                return 0;
+            }
+
             // WMI returns ParentProcessId as uint, so it is unboxed as uint before converting to
             // int.
             return (int)(uint)results.Current["ParentProcessId"];
