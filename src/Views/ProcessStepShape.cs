@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -71,14 +72,14 @@ namespace EmbeddedUI.Views
                 case 1: // Middle
                     // Arrow on the right and notch on the left: for width 110 and height 40, the
                     // flat edges run 100 and the tips sit 20 down.
-                    return Geometry.Parse(string.Format("M 0,0 h {0} l 10, {1} l -10, {1} h -{0} l 10, -{1} Z", width - 10, height / 2));
+                    return Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M 0,0 h {0} l 10, {1} l -10, {1} h -{0} l 10, -{1} Z", width - 10, height / 2));
 
                 case 0: // First
-                    return Geometry.Parse(string.Format("M 0,0 h {0} l 10, {1} l -10, {1} h -{0} Z", width - 10, height / 2));
+                    return Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M 0,0 h {0} l 10, {1} l -10, {1} h -{0} Z", width - 10, height / 2));
 
                 case 2: // End
                     // Flat right edge with a notch on the left, so the last step closes the bar.
-                    return Geometry.Parse(string.Format("M 0,0 h {0} v {2} h -{0} l 10, -{1} Z", width, height / 2, height));
+                    return Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M 0,0 h {0} v {2} h -{0} l 10, -{1} Z", width, height / 2, height));
 
                 default:
                     return Geometry.Empty;
