@@ -193,8 +193,9 @@ public class EarlierDtmLibraryCheck : IPrerequisiteCheck
 
         if (isRediDtm)
         {
-            // The default value of the ProgID key holds the ProgID itself.
-            var progId = subkey.OpenSubKey(contentNames[_keyProgID]).GetValue(null).ToString();
+            // The default value of the ProgID key holds the ProgID itself; a key without one names
+            // no known DTM.
+            var progId = subkey.OpenSubKey(contentNames[_keyProgID]).GetValue(null)?.ToString();
 
             // A DTM counts only if its ProgID is in the supported list, compared without regard to
             // case.
