@@ -359,8 +359,8 @@ namespace EmbeddedUI
                     break;
             }
 
-            StopExecution();
             IsInstallationCompleted = true;
+            StopExecution();
         }
 
         private void StopExecution()
@@ -377,7 +377,8 @@ namespace EmbeddedUI
         private string GetInstallationFolderRoot()
         {
             var folder = installFolderHandler.Path;
-            while (!Directory.Exists(folder)) folder = new DirectoryInfo(folder).Parent.FullName;
+            // A folder on a drive that does not exist has no existing ancestor: the root is then unset.
+            while (folder != null && !Directory.Exists(folder)) folder = new DirectoryInfo(folder).Parent?.FullName;
 
             return folder;
         }
