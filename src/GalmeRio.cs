@@ -264,7 +264,7 @@ namespace EmbeddedUI
 
             // An unsupported LCID is ignored and leaves IsRequestedLanguageSet false, so detection
             // falls back to the default culture.
-            if (!localizationService.SupportedCultures.Any(cultulre => cultulre.LCID == lcid))
+            if (!localizationService.SupportedCultures.Any(culture => culture.LCID == lcid))
             {
                 this.logger.LogDebug("LCID '{0}' not supported.", lcid);
 
@@ -328,7 +328,7 @@ namespace EmbeddedUI
 
             if (Command.Action == LaunchAction.Help)
             {
-                this._navigationService.Configure(InstallationMode.Help, ignoreUserConfiguration: false);
+                this._navigationService.Configure(InstallationMode.Help, isPassive: false);
 
                 await this._navigationService.NavigateTo(LanguageSelectionViewModel.Route);
             }
@@ -340,7 +340,7 @@ namespace EmbeddedUI
 
                 if (Command.Action == LaunchAction.Repair || Command.Action == LaunchAction.Uninstall)
                 {
-                    this._navigationService.Configure(this.GetInstallMode(Command.Action), ignoreUserConfiguration: false);
+                    this._navigationService.Configure(this.GetInstallMode(Command.Action), isPassive: false);
 
                     await this._navigationService.NavigateTo("page:Progress");
                 }
@@ -359,7 +359,7 @@ namespace EmbeddedUI
                 }
 
                 // Passive runs ignore user configuration because no pages are shown to collect it.
-                this._navigationService.Configure(InstallationMode.I, ignoreUserConfiguration: Command.Display == Display.Passive);
+                this._navigationService.Configure(InstallationMode.I, isPassive: Command.Display == Display.Passive);
 
                 var route = Command.Display == Display.Passive ? "page:Progress" : LanguageSelectionViewModel.Route;
 
@@ -531,7 +531,7 @@ namespace EmbeddedUI
             // Closing is cancelled only if the user chooses to continue; otherwise the window
             // closes.
             this.serviceProvider.GetRequiredService<ICancelDialogBox>().Show(
-                showWelcomeInDuiringInstalltionMessage: true,
+                showWelcomeInDuringInstallationMessage: true,
                 cancel: CancelDialogBox.DoNothing,
                 continueInstallation: () => e.Cancel = true);
         }
@@ -546,11 +546,11 @@ namespace EmbeddedUI
 
             if (this._navigationService != null)
             {
-                var setupException = this.serviceProvider.GetService<SetupApplicationInfo>();
+                var setupApplicationInfo = this.serviceProvider.GetService<SetupApplicationInfo>();
 
-                if (setupException != null)
+                if (setupApplicationInfo != null)
                 {
-                    setupException.LastError = GetErrorMessage(e.Exception);
+                    setupApplicationInfo.LastError = GetErrorMessage(e.Exception);
                 }
 
                 // Blocks on the navigation task because the handler must set Handled

@@ -44,7 +44,7 @@ public sealed class FakeNavigation : INavigationService
 {
     public List<string> Routes { get; } = new List<string>();
 
-    public List<(InstallationMode Mode, bool IgnoreUserConfiguration, bool IsModify)> Configured { get; } = new();
+    public List<(InstallationMode Mode, bool IsPassive, bool IsModify)> Configured { get; } = new();
 
     public bool Closed { get; private set; }
 
@@ -72,8 +72,8 @@ public sealed class FakeNavigation : INavigationService
 
     public void Close() => Closed = true;
 
-    public void Configure(InstallationMode installationMode, bool ignoreUserConfiguration = false, bool isModify = false) =>
-        Configured.Add((installationMode, ignoreUserConfiguration, isModify));
+    public void Configure(InstallationMode installationMode, bool isPassive = false, bool isModify = false) =>
+        Configured.Add((installationMode, isPassive, isModify));
 }
 
 /// <summary>Answers the cancel question as a test says.</summary>
@@ -81,7 +81,7 @@ public sealed class FakeCancelDialog : ICancelDialogBox
 {
     public bool AnswerCancel { get; set; } = true;
 
-    public void Show(bool showWelcomeInDuiringInstalltionMessage, Action cancel, Action continueInstallation)
+    public void Show(bool showWelcomeInDuringInstallationMessage, Action cancel, Action continueInstallation)
     {
         (AnswerCancel ? cancel : continueInstallation)();
     }

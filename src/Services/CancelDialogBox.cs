@@ -25,10 +25,10 @@ namespace EmbeddedUI.Services
         /// Calls <paramref name="cancel"/> when the user answers yes, otherwise
         /// <paramref name="continueInstallation"/>.
         /// </summary>
-        /// <param name="showWelcomeInDuiringInstalltionMessage">The message also says that the setup can be started again.</param>
-        public void Show(bool showWelcomeInDuiringInstalltionMessage, Action cancel, Action continueInstallation)
+        /// <param name="showWelcomeInDuringInstallationMessage">The message also says that the setup can be started again.</param>
+        public void Show(bool showWelcomeInDuringInstallationMessage, Action cancel, Action continueInstallation)
         {
-            var message = showWelcomeInDuiringInstalltionMessage
+            var message = showWelcomeInDuringInstallationMessage
                 ? _stringLocalizer["CancelDialog_MessageRestart"]
                 : _stringLocalizer["CancelDialog_Message"];
 

@@ -7,6 +7,6 @@ namespace EmbeddedUI.Services
     /// </summary>
     public interface ICancelDialogBox
     {
-        void Show(bool showWelcomeInDuiringInstalltionMessage, Action cancel, Action continueInstallation);
+        void Show(bool showWelcomeInDuringInstallationMessage, Action cancel, Action continueInstallation);
     }
 }

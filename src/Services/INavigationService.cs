@@ -23,7 +23,7 @@ namespace EmbeddedUI.Services
         /// <summary>
         /// Sets the installation mode and the wizard's steps for it.
         /// </summary>
-        /// <param name="ignoreUserConfiguration">No page collects the user's configuration (a passive run).</param>
-        void Configure(InstallationMode installationMode, bool ignoreUserConfiguration = false, bool isModify = false);
+        /// <param name="isPassive">No page collects the user's configuration (a passive run).</param>
+        void Configure(InstallationMode installationMode, bool isPassive = false, bool isModify = false);
     }
 }
