@@ -289,25 +289,23 @@ namespace EmbeddedUI
         {
             string message = e.Message ?? string.Empty;
             IEnumerable<string> data = e.Data ?? Enumerable.Empty<string>();
-            var data2 = string.Format("{2}: {0} ({1})", message, string.Join(", ", data), e.MessageType);
-            logger.LogInformation("OnExecuteMsiMessage : {0}", data2);
+            logger.LogInformation("OnExecuteMsiMessage : {0}", string.Format("{2}: {0} ({1})", message, string.Join(", ", data), e.MessageType));
 
-            const InstallMessage installMessage = InstallMessage.ActionData;
-            if (e.MessageType == installMessage)
+            if (e.MessageType == InstallMessage.ActionData)
             {
                 var result = WindowsInstallerMessageParser.ParseActionData(message);
                 if (result is not null)
                 {
                     // MSI action progress maps onto 20–100 after the first package's 20%. For
                     // example, 50 gives 60 and 100 gives 100.
-                    var package = (int)(result.Value.Progress * 0.8 + 20);
+                    var percent = (int)(result.Value.Progress * 0.8 + 20);
 
                     // Report 0-20% for Access Database Engine package (20) + current MSI package progress
                     progress.Report(new ProgressUpdateMessage()
                     {
-                        PackageProgress = package,
+                        PackageProgress = percent,
 
-                        TotalProgress = package,
+                        TotalProgress = percent,
 
                         PackageMessage = result.Value.ActionName
                     });

@@ -66,8 +66,7 @@ namespace EmbeddedUI.Services
         /// <param name="pid">Process id.</param>
         private static int GetParentProcessId(int pid)
         {
-            int parentPid = pid;
-            string query = $"SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {parentPid}";
+            string query = $"SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {pid}";
             using var searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
             using var collection = searcher.Get();
             using var results = collection.GetEnumerator();

@@ -18,15 +18,14 @@ namespace EmbeddedUI.Views
             object parameter,
             CultureInfo culture)
         {
-            if (value is bool)
+            if (value is bool valueAsBool)
             {
-                var valueAsBool = (bool)value;
                 return !valueAsBool;
             }
 
             // Null or any non-boolean value throws instead of returning a default.
             throw new InvalidOperationException(
-                $"The target must be a boolean");
+                "The target must be a boolean");
         }
 
         public object ConvertBack(

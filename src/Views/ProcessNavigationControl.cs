@@ -42,9 +42,7 @@ namespace EmbeddedUI.Views
 
         private static void OnStepIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var itemsControl = d as ItemsControl;
-            var enableSteps = (int)e.NewValue;
-            UpdateStepControl(itemsControl, enableSteps);
+            UpdateStepControl(d as ItemsControl, (int)e.NewValue);
         }
 
         /// <summary>
