@@ -49,7 +49,7 @@ public static class ServiceCollectionExtensions
         // container, so the view's constructor cannot take injected services.
         services.AddKeyedTransient<FrameworkElement>(
             serviceKey,
-            (provider, d) =>
+            (provider, key) =>
             {
                 var viewModel = provider.GetRequiredService<TViewModel>();
                 var view = new TView();

@@ -186,12 +186,12 @@ public class EarlierDtmLibraryCheck : IPrerequisiteCheck
         var info = new DtmInfo();
         // Where with Any stops at the first uuid that is a known FDT category, so the DtmInfo may
         // not hold every category of the class.
-        var isRediDtm = subkey.OpenSubKey(contentNames[_keyCategories])
+        var isDtm = subkey.OpenSubKey(contentNames[_keyCategories])
             .GetSubKeyNames()
             .Where(uuid => info.AddCatId(uuid))
             .Any();
 
-        if (isRediDtm)
+        if (isDtm)
         {
             // The default value of the ProgID key holds the ProgID itself; a key without one names
             // no known DTM.
