@@ -163,9 +163,9 @@ public class InstallPagesTests
     private (ProgressViewModel Page, BootstrapperAppInstaller Installer) StartInstall(Action<TestBootstrapper> prepare = null)
     {
         var ba = new TestBootstrapper();
-        var e = ba.BoundEngine;
+        var engine = ba.BoundEngine;
         var info = new SetupApplicationInfo { InstallationMode = InstallationMode.Install, CurrentDirectory = Path.GetTempPath() };
-        var installer = new BootstrapperAppInstaller(e, (n, v) => e.SetVariableString(n, v, false), info, new ContainerHelper(info, _folder),
+        var installer = new BootstrapperAppInstaller(engine, (n, v) => engine.SetVariableString(n, v, false), info, new ContainerHelper(info, _folder),
             NullLogger<BootstrapperAppInstaller>.Instance, _folder, ba);
         prepare?.Invoke(ba);
 
